@@ -4,9 +4,7 @@ namespace Zenvanor.Web.Upload.Lite
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Ink;
     using System.Windows.Input;
-    using System.Windows.Media.Animation;
     using Zenvanor.Web.Upload.Lib;
     using System.Windows.Browser;
     using Zenvanor.Web.Upload.Lib.Utils;

@@ -73,7 +73,7 @@ namespace Zenvanor.Web.Upload.Lib.Utils
                     Stream.Read(param, 0, firstSize);
                     if (secondSize > 0)
                     {
-                        Stream.Position = Stream.Length - firstSize;//从后往前读
+                        Stream.Position = Stream.Length - secondSize;//从后往前读
                         Stream.Read(param, firstSize, secondSize);
                     }
                     // Computed once and cached. The resume constructor supplies the code directly,

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Browser;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using Xunit;
+using Zenvanor.Web.Upload.Server;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Zenvanor.Web.Upload.Tests
+{
+    /// <summary>
+    /// A page holding the plug-in, as the host sets it up, beside the server replacement on a free
+    /// loopback port: the page's functions record their calls, the dialog answers Chosen.
+    /// </summary>
+    public sealed class Page : IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "zwu-" + Guid.NewGuid().ToString("N"));
+        public readonly List<string> Calls = new List<string>();
+        public readonly StringWriter ServerLog = new StringWriter();
+        public readonly StringWriter Output = new StringWriter();
+        public readonly Dictionary<string, bool> Answers = new Dictionary<string, bool>();
+        public readonly string Url;
+        public string Filter;
+        public string[] Chosen;
+        public UIThread UI = new UIThread();
+        public Lite.App App;
+        readonly UploadServer server;
+        readonly TextWriter console = Console.Out;
+
+        public Page(int blockSize = 1024, string href = null)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+            server = new UploadServer(Url, Path.Combine(Root, "server"), blockSize, TextWriter.Synchronized(ServerLog));
+            server.Start();
+            Console.SetOut(TextWriter.Synchronized(Output));
+            var location = new ScriptObject();
+            var page = new Uri(href ?? Url + "index.html");
+            location.SetProperty("protocol", page.Scheme + ":");
+            location.SetProperty("host", page.Authority);
+            location.SetProperty("href", page.OriginalString);
+            HtmlPage.Window = new ScriptObject();
+            HtmlPage.Window.SetProperty("location", location);
+            HtmlPage.Plugin = new ScriptObject();
+            foreach (var name in new[] { "onAdd", "onRemove", "onRemoved", "onProgress", "onCompleted" })
+            {
+                var function = name;
+                HtmlPage.Plugin.SetProperty(function, new ScriptObject(a =>
+                {
+                    var uploader = (Lib.HttpUploader)a[0];
+                    Calls.Add(function + " " + uploader.File.Name + (a.Length > 1 ? " " + a[1] : ""));
+                    bool answer;
+                    return Answers.TryGetValue(function, out answer) ? (object)answer : null;
+                }));
+            }
+            OpenFileDialog.Choose = filter => { Filter = filter; return Chosen; };
+        }
+
+        /// <summary>Starts the plug-in as the host does: App, then Startup with the init params.</summary>
+        public Lib.BreakUploader Start(string initParams)
+        {
+            var parameters = initParams.Split(',').Select(o => o.Split(new[] { '=' }, 2)).ToDictionary(o => o[0], o => o[1]);
+            App = null;
+            UI.Post(o => { App = new Lite.App(); App.RaiseStartup(parameters); }, null);
+            Run(() => App != null && App.RootVisual != null);
+            return (Lib.BreakUploader)HtmlPage.ScriptableObjects["plugin"];
+        }
+
+        /// <summary>The user clicks the control and chooses these files.</summary>
+        public void Click(params string[] paths)
+        {
+            Chosen = paths;
+            var clicked = false;
+            UI.Post(o => { ((UserControl)App.RootVisual).Content.RaiseMouseLeftButtonUp(); clicked = true; }, null);
+            Run(() => clicked);
+        }
+
+        public void Run(Func<bool> done, int seconds = 30)
+        {
+            Assert.True(UI.Run(done, TimeSpan.FromSeconds(seconds)), "timed out; calls: " + string.Join("; ", Calls));
+        }
+
+        public string WriteFile(string name, int length, int seed = 1)
+        {
+            var bytes = new byte[length];
+            new Random(seed).NextBytes(bytes);
+            var path = Path.Combine(Root, "files", Guid.NewGuid().ToString("N"), name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+
+        public string Stored(string dir, string name)
+        {
+            return Path.Combine(Root, "server", dir, name);
+        }
+
+        public string[] ServerLines(string start)
+        {
+            return ServerLog.ToString().Split('\n').Where(o => o.StartsWith(start)).ToArray();
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+            Console.SetOut(console);
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+}
