@@ -42,6 +42,7 @@ namespace Zenvanor.Web.Upload.Tests
             server = new UploadServer(Url, Path.Combine(Root, "server"), blockSize, TextWriter.Synchronized(ServerLog));
             server.Start();
             Console.SetOut(TextWriter.Synchronized(Output));
+            System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             var location = new ScriptObject();
             var page = new Uri(href ?? Url + "index.html");
             location.SetProperty("protocol", page.Scheme + ":");
@@ -78,9 +79,17 @@ namespace Zenvanor.Web.Upload.Tests
         public void Click(params string[] paths)
         {
             Chosen = paths;
-            var clicked = false;
-            UI.Post(o => { ((UserControl)App.RootVisual).Content.RaiseMouseLeftButtonUp(); clicked = true; }, null);
-            Run(() => clicked);
+            OnUI(() => { ((UserControl)App.RootVisual).Content.RaiseMouseLeftButtonUp(); return 0; });
+        }
+
+        /// <summary>Runs work on the UI thread, as page script or a front end would.</summary>
+        public T OnUI<T>(Func<T> work)
+        {
+            var done = false;
+            var result = default(T);
+            UI.Post(o => { result = work(); done = true; }, null);
+            Run(() => done);
+            return result;
         }
 
         public void Run(Func<bool> done, int seconds = 30)

@@ -14,6 +14,7 @@ namespace Zenvanor.Web.Upload.Tests
             {
                 var plugin = page.Start("url=upload,extensions=Images:JPG;png,forbidExtensions=exe");
                 Assert.Same(plugin, HtmlPage.ScriptableObjects["plugin"]);
+                Assert.Equal("1.5KB", plugin.SizeFormat(1536));
                 Assert.Equal("LayoutRoot", ((Grid)((UserControl)page.App.RootVisual).Content).Name);
                 Assert.Equal("http://example.test:81/app/index.html/../upload", plugin.Url);
                 Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), plugin.Dir);

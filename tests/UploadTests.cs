@@ -18,7 +18,13 @@ namespace Zenvanor.Web.Upload.Tests
                 var big = page.WriteFile("big.bin", 20 * 1024 + 100);
                 var small = page.WriteFile("small.txt", 100, 2);
                 page.Click(big, small);
-                page.Run(() => allCompleted);
+                var uploader = plugin.UploaderManager.Uploaders.Values.First();
+                string progress = null;
+                page.Run(() => (progress = (uploader.Message ?? "").StartsWith("上传中") ? uploader.Message : progress) != null && allCompleted);
+                Assert.Matches(@"^上传中\.\.\.  [\d.]+KB/20\.1KB , [\d.]+(KB|M)/秒      剩余时间: \d+秒$", progress);
+                Assert.Equal("上传完毕\t20.1KB", uploader.Message);
+                Assert.Equal(20 * 1024 + 200, plugin.UploaderManager.TotalLength);
+                Assert.Equal(20 * 1024 + 200, plugin.UploaderManager.TotalUploaded);
                 Assert.Equal(File.ReadAllBytes(big), File.ReadAllBytes(page.Stored("docs", "big.bin")));
                 Assert.Equal(File.ReadAllBytes(small), File.ReadAllBytes(page.Stored("docs", "small.txt")));
                 Assert.Equal(new[] { "onCompleted big.bin", "onCompleted small.txt" }, page.Calls.Where(o => o.StartsWith("onCompleted")).OrderBy(o => o));

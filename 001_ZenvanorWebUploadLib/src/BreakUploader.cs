@@ -151,7 +151,15 @@ namespace Zenvanor.Web.Upload.Lib
         public void AddUploader(UploadFile file)
         {
             // Files are keyed by MD5 code, so the same content is only added once.
-            if (UploaderManager.Uploaders.ContainsKey(file.MD5Code)) return;
+            if (UploaderManager.Uploaders.ContainsKey(file.MD5Code))
+            {
+                // A listed entry takes the file chosen again and goes on.
+                var listed = UploaderManager.Uploaders[file.MD5Code];
+                if (listed.File.FileInfo != null || file.FileInfo == null) return;
+                listed.File = file;
+                if (AutoStart) UploaderManager.Start();
+                return;
+            }
             var hu = new HttpUploader(this, UploaderManager, Localize, file);
             UploaderManager.Add(hu);
             // Files restored from the list have no local FileInfo and cannot start until

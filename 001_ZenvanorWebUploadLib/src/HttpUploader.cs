@@ -67,6 +67,7 @@ namespace Zenvanor.Web.Upload.Lib
             UploaderManager = threadManager;
             Localize = localize;
             File = file;
+            if (file.FileInfo == null) setBreakState();
         }
 
         /// <summary>
@@ -100,7 +101,7 @@ namespace Zenvanor.Web.Upload.Lib
                             }
                             else
                             {
-                                MessageBox.Show(string.Format(Localize.cancelFailed, Localize.cancelFailed, Localize.cancelFailed, string.IsNullOrEmpty(response) ? "未知" : response));
+                                MessageBox.Show(string.Format(Localize.cancelFailed, File.Name, Localize.button_cancel, string.IsNullOrEmpty(response) ? "未知" : response));
                             }
                         }, null);
                     }, deletemsg.Request);

@@ -234,6 +234,8 @@ namespace Zenvanor.Web.Upload.Lib
 
                 foreach (var uploader in Uploaders.Values)
                 {
+                    // A listed entry waits until its file is chosen again.
+                    if (uploader.File.FileInfo == null) continue;
                     bool isComplete = false;
                     var item = uploader.CreateUploadThread(out isComplete);
                     if (item != null)
