@@ -22,7 +22,8 @@ namespace Zenvanor.Web.Upload.Tests
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "zwu-" + Guid.NewGuid().ToString("N"));
         public readonly List<string> Calls = new List<string>();
-        public readonly StringWriter ServerLog = new StringWriter();
+        readonly StringWriter serverLog = new StringWriter();
+        readonly TextWriter serverWriter;
         public readonly StringWriter Output = new StringWriter();
         public readonly Dictionary<string, bool> Answers = new Dictionary<string, bool>();
         public readonly string Url;
@@ -39,7 +40,8 @@ namespace Zenvanor.Web.Upload.Tests
             listener.Start();
             Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             listener.Stop();
-            server = new UploadServer(Url, Path.Combine(Root, "server"), blockSize, TextWriter.Synchronized(ServerLog));
+            serverWriter = TextWriter.Synchronized(serverLog);
+            server = new UploadServer(Url, Path.Combine(Root, "server"), blockSize, serverWriter);
             server.Start();
             Console.SetOut(TextWriter.Synchronized(Output));
             System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
@@ -112,9 +114,15 @@ namespace Zenvanor.Web.Upload.Tests
             return Path.Combine(Root, "server", dir, name);
         }
 
+        /// <summary>What the server printed, one line per request.</summary>
+        public string ServerText
+        {
+            get { lock (serverWriter) return serverLog.ToString(); }
+        }
+
         public string[] ServerLines(string start)
         {
-            return ServerLog.ToString().Split('\n').Where(o => o.StartsWith(start)).ToArray();
+            return ServerText.Split('\n').Where(o => o.StartsWith(start)).ToArray();
         }
 
         public void Dispose()

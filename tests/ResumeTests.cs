@@ -20,7 +20,7 @@ namespace Zenvanor.Web.Upload.Tests
                 page.Run(() => page.ServerLines("upload").Length >= 5);
                 // The page is closed part-way; what was in flight still lands.
                 var quiet = "";
-                while (quiet != page.ServerLog.ToString()) { quiet = page.ServerLog.ToString(); Thread.Sleep(300); }
+                while (quiet != page.ServerText) { quiet = page.ServerText; Thread.Sleep(300); }
 
                 page.UI = new UIThread();
                 page.Calls.Clear();

@@ -52,7 +52,7 @@ namespace Zenvanor.Web.Upload.Tests
                 Assert.Equal(new[] { "onAdd a.txt", "onAdd b.txt" }, page.Calls);
                 Assert.Equal(new[] { "a.txt" }, plugin.UploaderManager.Uploaders.Values.Select(o => o.File.Name));
                 page.UI.Run(null, System.TimeSpan.FromMilliseconds(300));
-                Assert.Empty(page.ServerLog.ToString());
+                Assert.Empty(page.ServerText);
             }
         }
 
