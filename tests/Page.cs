@@ -45,25 +45,13 @@ namespace Zenvanor.Web.Upload.Tests
             server.Start();
             Console.SetOut(TextWriter.Synchronized(Output));
             System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
-            var location = new ScriptObject();
-            var page = new Uri(href ?? Url + "index.html");
-            location.SetProperty("protocol", page.Scheme + ":");
-            location.SetProperty("host", page.Authority);
-            location.SetProperty("href", page.OriginalString);
-            HtmlPage.Window = new ScriptObject();
-            HtmlPage.Window.SetProperty("location", location);
-            HtmlPage.Plugin = new ScriptObject();
-            foreach (var name in new[] { "onAdd", "onRemove", "onRemoved", "onProgress", "onCompleted" })
+            Browser.Program.OpenPage(href ?? Url + "index.html", (function, a) =>
             {
-                var function = name;
-                HtmlPage.Plugin.SetProperty(function, new ScriptObject(a =>
-                {
-                    var uploader = (Lib.HttpUploader)a[0];
-                    Calls.Add(function + " " + uploader.File.Name + (a.Length > 1 ? " " + a[1] : ""));
-                    bool answer;
-                    return Answers.TryGetValue(function, out answer) ? (object)answer : null;
-                }));
-            }
+                var uploader = (Lib.HttpUploader)a[0];
+                Calls.Add(function + " " + uploader.File.Name + (a.Length > 1 ? " " + a[1] : ""));
+                bool answer;
+                return Answers.TryGetValue(function, out answer) ? (object)answer : null;
+            });
             OpenFileDialog.Choose = filter => { Filter = filter; return Chosen; };
         }
 

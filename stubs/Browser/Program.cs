@@ -23,24 +23,12 @@ namespace Zenvanor.Web.Upload.Browser
                 Console.Error.WriteLine("usage: Browser PAGE [INITPARAMS]   e.g. http://127.0.0.1:8090/index.html \"url=upload,dir=docs\"");
                 return 2;
             }
-            var page = new Uri(args[0]);
-            var location = new ScriptObject();
-            location.SetProperty("protocol", page.Scheme + ":");
-            location.SetProperty("host", page.Authority);
-            location.SetProperty("href", args[0]);
-            HtmlPage.Window = new ScriptObject();
-            HtmlPage.Window.SetProperty("location", location);
-            HtmlPage.Plugin = new ScriptObject();
-            foreach (var name in new[] { "onAdd", "onRemove", "onRemoved", "onProgress", "onCompleted" })
+            OpenPage(args[0], (function, a) =>
             {
-                var function = name;
-                HtmlPage.Plugin.SetProperty(function, new ScriptObject(a =>
-                {
-                    Console.WriteLine(function + " " + Describe(a));
-                    bool answer;
-                    return answers.TryGetValue(function, out answer) ? (object)answer : null;
-                }));
-            }
+                Console.WriteLine(function + " " + Describe(a));
+                bool answer;
+                return answers.TryGetValue(function, out answer) ? (object)answer : null;
+            });
             OpenFileDialog.Choose = filter =>
             {
                 Console.WriteLine("OpenFileDialog (Filter: " + filter + "): paths separated by |, an empty line cancels");
@@ -82,6 +70,27 @@ namespace Zenvanor.Web.Upload.Browser
                 {
                     Console.WriteLine("error: " + e.Message);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Sets the page's address and defines its functions on the plug-in element; each call of
+        /// one goes to pageFunction with the function's name and arguments.
+        /// </summary>
+        public static void OpenPage(string href, Func<string, object[], object> pageFunction)
+        {
+            var page = new Uri(href);
+            var location = new ScriptObject();
+            location.SetProperty("protocol", page.Scheme + ":");
+            location.SetProperty("host", page.Authority);
+            location.SetProperty("href", href);
+            HtmlPage.Window = new ScriptObject();
+            HtmlPage.Window.SetProperty("location", location);
+            HtmlPage.Plugin = new ScriptObject();
+            foreach (var name in new[] { "onAdd", "onRemove", "onRemoved", "onProgress", "onCompleted" })
+            {
+                var function = name;
+                HtmlPage.Plugin.SetProperty(function, new ScriptObject(a => pageFunction(function, a)));
             }
         }
 
