@@ -58,7 +58,7 @@ namespace Zenvanor.Web.Upload.Tests
         /// <summary>Starts the plug-in as the host does: App, then Startup with the init params.</summary>
         public Lib.BreakUploader Start(string initParams)
         {
-            var parameters = initParams.Split(',').Select(o => o.Split(new[] { '=' }, 2)).ToDictionary(o => o[0], o => o[1]);
+            var parameters = Browser.Program.ParseInitParams(initParams);
             App = null;
             UI.Post(o => { App = new Lite.App(); App.RaiseStartup(parameters); }, null);
             Run(() => App != null && App.RootVisual != null);

@@ -95,7 +95,7 @@ namespace Zenvanor.Web.Upload.Browser
         }
 
         /// <summary>Silverlight's initParams form: key=value pairs separated by commas.</summary>
-        static Dictionary<string, string> ParseInitParams(string text)
+        public static Dictionary<string, string> ParseInitParams(string text)
         {
             var result = new Dictionary<string, string>();
             foreach (var pair in text.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
