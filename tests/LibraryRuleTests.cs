@@ -73,7 +73,7 @@ namespace Zenvanor.Web.Upload.Tests
             Assert.Equal("2.5G", Common.SizeFormat(2684354560));
             var localize = new Localization();
             Assert.Equal("59秒", localize.FormatTimespan(59));
-            Assert.Equal("59分", localize.FormatTimespan(3599));
+            Assert.Equal("60分", localize.FormatTimespan(3599));
             Assert.Equal("2小时", localize.FormatTimespan(7200));
             Assert.Equal("120天", localize.FormatTimespan(86400 * 120));
         }

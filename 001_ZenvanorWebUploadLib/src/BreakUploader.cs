@@ -130,7 +130,7 @@ namespace Zenvanor.Web.Upload.Lib
 
         public void InitList()
         {
-            UploadThread uploadThread = new UploadThread("", Url, string.Format("cmd=list&dir={0}", Dir));
+            UploadThread uploadThread = new UploadThread("", Url, string.Format("cmd=list&dir={0}", HttpUtility.UrlEncode(Dir)));
             uploadThread.StartRequest(o =>
             {
                 var request = (HttpWebRequest)o.AsyncState;

@@ -86,7 +86,7 @@ namespace Zenvanor.Web.Upload.Lib
                 {
                     if (item.UploaderID == ID) { Utils.Timer.SetTimeout<object>(this, 100, cancel); return; }
                 }
-                var deletemsg = new UploadThread(ID, Option.Url, string.Format("cmd=delete&dir={0}&code={1}", Option.Dir, File.MD5Code));
+                var deletemsg = new UploadThread(ID, Option.Url, string.Format("cmd=delete&dir={0}&code={1}", HttpUtility.UrlEncode(Option.Dir), File.MD5Code));
                 deletemsg.StartRequest(o =>
                     {
                         var request = (HttpWebRequest)o.AsyncState;
@@ -239,7 +239,7 @@ namespace Zenvanor.Web.Upload.Lib
 
         UploadThread createUploadThread(DataBlock block)
         {
-            var ut = new UploadThread(ID, Option.Url, string.Format("cmd=upload&dir={0}&code={1}&size={2}&pos={3}&dataLength={4}", Option.Dir, File.MD5Code, File.Length, block.Position, block.Data.Length));
+            var ut = new UploadThread(ID, Option.Url, string.Format("cmd=upload&dir={0}&code={1}&size={2}&pos={3}&dataLength={4}", HttpUtility.UrlEncode(Option.Dir), File.MD5Code, File.Length, block.Position, block.Data.Length));
             ut.Data = block;
             ut.Request.ContentType = "application/octet-stream";
             ut.StartRequest(httpResponseCallback, ut, ut.Data.Data);
@@ -285,7 +285,7 @@ namespace Zenvanor.Web.Upload.Lib
         UploadThread checkFileByCode(Action<bool> callback)
         {
             setState(UploadState.Checking, Localize.checking);
-            var checker = new UploadThread(ID, Option.Url, string.Format("cmd=check&dir={0}&code={1}&size={2}&name={3}", Option.Dir, File.MD5Code, File.Length, HttpUtility.UrlEncode(File.Name)));
+            var checker = new UploadThread(ID, Option.Url, string.Format("cmd=check&dir={0}&code={1}&size={2}&name={3}", HttpUtility.UrlEncode(Option.Dir), File.MD5Code, File.Length, HttpUtility.UrlEncode(File.Name)));
             checker.StartRequest(o =>
             {
                 var request = (HttpWebRequest)o.AsyncState;

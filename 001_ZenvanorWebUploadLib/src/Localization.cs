@@ -126,7 +126,7 @@ namespace Zenvanor.Web.Upload.Lib
 
         /// <summary>
         /// Picks one unit by range: under 60 is seconds, under 3600 is minutes, under 120 days is
-        /// hours, and anything longer is days. For example, 7200 gives "2小时" and 3599 gives "59分".
+        /// hours, and anything longer is days. Each rounds up: 7200 gives "2小时" and 3599 gives "60分".
         /// The unit words come from this instance's fields, so changing them changes the output.
         /// </summary>
         public string FormatTimespan(long second)
@@ -135,11 +135,11 @@ namespace Zenvanor.Web.Upload.Lib
             if (second < 60)
                 return second + this.second;
             else if (second < 3600)
-                return (int)Math.Ceiling((double)(second / 60)) + minute;
+                return (int)Math.Ceiling((double)second / 60) + minute;
             else if (second < 86400 * 120)
-                return (int)Math.Ceiling((double)(second / 3600)) + hour;
+                return (int)Math.Ceiling((double)second / 3600) + hour;
             else
-                return (int)Math.Ceiling((double)(second / 86400)) + day;
+                return (int)Math.Ceiling((double)second / 86400) + day;
         }
 
     }

@@ -13,8 +13,8 @@ namespace Zenvanor.Web.Upload.Lib.Utils
             if (length < 1) return "0KB";
             // Sizes 1 to 199 bytes show "0.1KB" rather than rounding down to nothing.
             if (length < 200) return "0.1KB";
-            // "#.#" drops trailing zeros. For example, 1536 gives "1.5KB" and 1024 gives "1KB".
-            if (length < 1048576) return string.Format("{0:#.#}KB", (length / 1024D));
+            // "0.#" keeps the leading zero and drops trailing zeros: 512 gives "0.5KB", 1024 gives "1KB".
+            if (length < 1048576) return string.Format("{0:0.#}KB", (length / 1024D));
             if (length < 1073741824) return string.Format("{0:#.#}M", (length / 1048576.0000D));
             return string.Format("{0:#.##}G", (length / 1073741824.0000D));
         }
