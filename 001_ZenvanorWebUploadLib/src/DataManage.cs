@@ -29,8 +29,8 @@ namespace Zenvanor.Web.Upload.Lib
                 if (BlockCount < 1) return 100;
                 // Scaling by 10 before dividing and then by 10.0 keeps one decimal: 3 of 7 blocks
                 // gives 300*10/7 = 428, then 42.8.
-                var percentt = UploadedBlockCount * 100 * 10 / BlockCount / 10.0;
-                return (float)Math.Min(100, Math.Max(0, percentt));
+                var percent = UploadedBlockCount * 100 * 10 / BlockCount / 10.0;
+                return (float)Math.Min(100, Math.Max(0, percent));
             }
         }
         public long Speed

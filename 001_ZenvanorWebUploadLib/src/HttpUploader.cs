@@ -77,17 +77,17 @@ namespace Zenvanor.Web.Upload.Lib
         public void Cancel()
         {
             Stop();
-            int timer = 0;
+            int tries = 0;
             Action<object> cancel = null;
             cancel = f =>
             {
-                if (timer++ > 20) { MessageBox.Show(string.Format(Localize.cancelFailed, File.Name, Localize.button_cancel, Localize.button_cancel)); return; }
+                if (tries++ > 20) { MessageBox.Show(string.Format(Localize.cancelFailed, File.Name, Localize.button_cancel, Localize.button_cancel)); return; }
                 foreach (var item in UploaderManager.UploadThreads.ToArray())
                 {
                     if (item.UploaderID == ID) { Utils.Timer.SetTimeout<object>(this, 100, cancel); return; }
                 }
-                var deletemsg = new UploadThread(ID, Option.Url, string.Format("cmd=delete&dir={0}&code={1}", HttpUtility.UrlEncode(Option.Dir), File.MD5Code));
-                deletemsg.StartRequest(o =>
+                var deleter = new UploadThread(ID, Option.Url, string.Format("cmd=delete&dir={0}&code={1}", HttpUtility.UrlEncode(Option.Dir), File.MD5Code));
+                deleter.StartRequest(o =>
                     {
                         var request = (HttpWebRequest)o.AsyncState;
                         var response = HttpWebRequestEx.GetResponseText(request, o);
@@ -104,7 +104,7 @@ namespace Zenvanor.Web.Upload.Lib
                                 MessageBox.Show(string.Format(Localize.cancelFailed, File.Name, Localize.button_cancel, string.IsNullOrEmpty(response) ? "未知" : response));
                             }
                         }, null);
-                    }, deletemsg.Request);
+                    }, deleter.Request);
             };
             cancel(this);
         }
@@ -117,10 +117,10 @@ namespace Zenvanor.Web.Upload.Lib
             State = UploadState.Stop;
             if (timer != null) timer.Stop();
             File.Close();
-            AbortThreadr();
+            AbortThreads();
         }
 
-        public void AbortThreadr()
+        public void AbortThreads()
         {
             var threads = UploaderManager.UploadThreads.ToArray();
             Arr.ForEach(threads, o =>
@@ -165,7 +165,7 @@ namespace Zenvanor.Web.Upload.Lib
         {
             setState(UploadState.Pause, Localize.button_suspend);
             UploaderManager.RemoveAllThread(ID);
-            AbortThreadr();
+            AbortThreads();
         }
 
         void SetComplete()
@@ -215,12 +215,12 @@ namespace Zenvanor.Web.Upload.Lib
         public DataManage DataManager;
 
         /// <summary>
-        /// Called by the manager to obtain the next request; completed reports whether this
+        /// Called by the manager to obtain the next request; active reports whether this
         /// uploader is still active.
         /// </summary>
-        public UploadThread CreateUploadThread(out bool completed)
+        public UploadThread CreateUploadThread(out bool active)
         {
-            completed = State == UploadState.Waitting || State == UploadState.Checking || State == UploadState.Uploading;
+            active = State == UploadState.Waitting || State == UploadState.Checking || State == UploadState.Uploading;
             if (State == UploadState.Waitting) return startUpload();
             if (State == UploadState.Uploading)
             {

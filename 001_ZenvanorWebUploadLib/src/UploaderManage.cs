@@ -236,8 +236,8 @@ namespace Zenvanor.Web.Upload.Lib
                 {
                     // A listed entry waits until its file is chosen again.
                     if (uploader.File.FileInfo == null) continue;
-                    bool isComplete = false;
-                    var item = uploader.CreateUploadThread(out isComplete);
+                    bool isActive = false;
+                    var item = uploader.CreateUploadThread(out isActive);
                     if (item != null)
                     {
                         isGetItem = true;
