@@ -96,7 +96,7 @@ namespace Zenvanor.Web.Upload.Lib
         /// </summary>
         public DataBlock GetWaitUploadBlock()
         {
-            var blockIndex = (long)-1;
+            long blockIndex = -1;
             if (Begin < BlockCount)
             {
                 blockIndex = Begin;
