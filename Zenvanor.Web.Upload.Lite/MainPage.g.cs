@@ -15,7 +15,7 @@ namespace Zenvanor.Web.Upload.Lite
         {
             if (_contentLoaded) return;
             _contentLoaded = true;
-            Application.LoadComponent(this, new Uri("/Zenvanor.Web.Upload.Lite;component/src/MainPage.xaml", UriKind.Relative));
+            Application.LoadComponent(this, new Uri("/Zenvanor.Web.Upload.Lite;component/MainPage.xaml", UriKind.Relative));
             this.LayoutRoot = ((Grid)(this.FindName("LayoutRoot")));
         }
     }
